@@ -45,8 +45,7 @@ namespace TorveTra
         public static ScanData CurveFitting(ScanRecipe recipe, ScanResult scanResult, ScanData scanData, int startCol, int endCol, int startRow, int endRow, int type)
         {
             List<MinimumLocation[]> minLocationArray = new List<MinimumLocation[]>();
-            // The bound is endRow - 1, so endRow itself is not processed here.
-            for (int rowCounter = startRow; rowCounter <= endRow - 1; rowCounter++)
+            for (int rowCounter = startRow; rowCounter <= endRow; rowCounter++)
             {
                 List<double> minimum = new List<double>();
                 List<MinimumLocation> minLocation = new List<MinimumLocation>();

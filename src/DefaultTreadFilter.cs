@@ -235,7 +235,7 @@ namespace TorveTra
                             e_scan_data.ConvertColumnToAnglePos(rro_result.max_value_index),
                             e_scan_data.ConvertRowToRadialPos(rro_result.max_value_track),
                             rro_result.max_value, average, rro_result.waveform, r_wavedata,
-                            m_rro_filter_limit_1, m_rro_filter_limit_2, region_index, region_name);
+                            m_rro_filter_limit_1, m_rro_filter_limit_2, region_index, region_name, null, false);
                             results.Add(rro_proc);
 
                             // Tread Surface Profile

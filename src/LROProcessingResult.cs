@@ -143,7 +143,7 @@ namespace TorveTra
                         double pt1_angle = angle_range / m_runout_waveform.Length * (i);
                         double pt1_end = pt1_radius * result_ratio + result_mid;
 
-                        double pt2_radius = m_runout_waveform[i];
+                        double pt2_radius = m_runout_waveform[i + 1];
                         double pt2_angle = angle_range / m_runout_waveform.Length * (i + 1);
                         double pt2_end = pt2_radius * result_ratio + result_mid;
 
