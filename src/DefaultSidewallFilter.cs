@@ -333,9 +333,9 @@ namespace TorveTra
 
 						ScanData data2 = data[1];
 
-						// Rebuilt from the unfiltered sensor 0 scan with only the 2D median, no
+						// Rebuilt from the unfiltered sensor 1 scan with only the 2D median, no
 						// row median and no sign flip, then subtracted from the processed data.
-						using (ScanData waveform_data = waveform_scan.CreateSubData(row_start, row_end - row_start + 1, 0, waveform_scan.Columns))
+						using (ScanData waveform_data = data2.CreateSubData(row_start, row_end - row_start + 1, 0, data2.Columns))
 						{
 							//med filter
 							waveform_data.MedianFilter(filter_size);
@@ -498,7 +498,7 @@ namespace TorveTra
 		{
 			// Must stay in step with the LRO 1H, LRO composite, bulge, dent and wobble results
 			// Process can add.
-			return 4;
+			return 5;
 		}
 
 		/// <summary>

@@ -112,9 +112,9 @@ namespace TorveTra
 
         public int GetNumOfProcessingResults()
         {
-            // Process adds at most three results: circumference, RRO 1H, and either RRO Composite
-            // or tread bump beyond that, so this count is not an upper bound when all are enabled.
-            return 3;
+            // Process adds at most four results: circumference, RRO 1H, RRO Composite and tread
+            // bump.
+            return 4;
         }
 
         public void Process(List<IProcessingResult> results, ScanData[] data, int sensor_number, int region_index, string region_name, IExtraSharedData extra_data)

@@ -92,9 +92,8 @@ namespace TorveTra
             txtTBFilterName.Text = m_filter.m_tread_bump_filter_name;
             if (m_filter_use_degree == true)
             {
-                // In degree mode, the radius is shown in degrees, but UpdateFilterValues parses it
-                // back with ConvertFrom like a length, so the value is not converted back to
-                // microns.
+                // In degree mode, the radius is shown in degrees at the tread spindle offset, and
+                // UpdateFilterValues converts it back to microns at the same position.
                 txtTBFilterRadius.Text = m_unit_converter.ConvertToDegreesFromMicrons(m_filter.m_test_region_locaion.m_tread_spindle_offset, m_filter.m_tread_bump_filter_radius).ToString();
                 txtTBFilterRadiusUnit.Text = "degree";
             }
@@ -212,7 +211,13 @@ namespace TorveTra
             m_filter.m_tread_bump_filter_enabled = chkTBEnable.IsChecked.Value;
             m_filter.m_tread_bump_filter_name = txtTBFilterName.Text;
 
-            if (m_unit_converter.ConvertFrom(txtTBFilterRadius.Text, out tempValue))
+            bool valid_tb_value_conversion = false;
+            if (m_filter_use_degree == true)
+                valid_tb_value_conversion = m_unit_converter.ConvertFromDegreesToUnit(m_filter.m_test_region_locaion.m_tread_spindle_offset, txtTBFilterRadius.Text, ref tempValue);
+            else
+                valid_tb_value_conversion = m_unit_converter.ConvertFrom(txtTBFilterRadius.Text, out tempValue);
+
+            if (valid_tb_value_conversion == true)
             {
                 m_filter.m_tread_bump_filter_radius = (int)tempValue;
             }
