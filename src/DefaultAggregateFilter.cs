@@ -251,8 +251,7 @@ namespace TorveTra
 
         /// <summary>
         /// Fields are written in order and the method stops at the first unparsable value, so
-        /// fields already written keep their new values. Parsed numbers are truncated by the int
-        /// cast; for example, 12.7 becomes 12.
+        /// fields already written keep their new values.
         /// </summary>
         public bool UpdateFilterValues(out String error_message)
         {
@@ -275,7 +274,7 @@ namespace TorveTra
             
             if (m_unit_converter.ConvertFrom(this.txtSWLimit1.Text, out desired))
             {
-                m_filter.m_sw_filter_limit_1_high = (int)desired;
+                m_filter.m_sw_filter_limit_1_high = desired;
             }
             else
             {
@@ -285,7 +284,7 @@ namespace TorveTra
             
             if (m_unit_converter.ConvertFrom(this.txtSWLimit2.Text, out desired))
             {
-                m_filter.m_sw_filter_limit_2_high = (int)desired;
+                m_filter.m_sw_filter_limit_2_high = desired;
             }
             else
             {

@@ -11,14 +11,10 @@ using BytewiseSetting;
 namespace TorveTra
 {
     #region SidewallFilter
-    /// <summary>
-    /// The settings are held in a static field, so every instance of this factory hands out the
-    /// settings from the last CreatePlugin call.
-    /// </summary>
     internal class DefaultSidewallFilterFactory : IFilterFactory, PluginUtil.IGeo360FactoryPluginCreator<IFilterFactory>
     {
         public static string m_filter_type = "DefaultBytewiseSidewallFilter";
-        private static BytewiseSettingsTemplateImp m_settings;
+        private BytewiseSettingsTemplateImp m_settings;
 
         /// <summary>
         /// Returns this same factory instance, so the settings are bound to it.

@@ -83,13 +83,12 @@ namespace TorveTra
 
                 //Ignore repeated Minimum Location
                 List<MinimumLocation> tempLoc = new List<MinimumLocation>();
-                // A row with no local minima has an empty minLocation and throws here.
-                if (minLocation[0].m_column_index != startCol)
+                // A row with no local minima is fitted through the two anchors alone.
+                if (minLocation.Count == 0 || minLocation[0].m_column_index != startCol)
                     tempLoc.Add(new MinimumLocation(rowCounter, startCol));
 
                 // An entry is kept only when the next entry's column differs, so a run of merged
-                // minima collapses to one point, and the last minimum is added only through the
-                // endCol anchor below.
+                // minima collapses to one point; the last minimum is never merged and is kept.
                 for (int i = 0; i < minLocation.Count() - 1; i++)
                 {
                     if (minLocation[i].m_column_index != minLocation[i + 1].m_column_index
@@ -98,10 +97,12 @@ namespace TorveTra
                         tempLoc.Add(minLocation[i]);
                     }
                 }
+                if (minLocation.Count > 0)
+                    tempLoc.Add(minLocation[minLocation.Count - 1]);
 
                 // Anchoring both ends makes the fitted curve span the whole startCol..endCol
                 // range.
-                if (minLocation[minLocation.Count - 1].m_column_index != endCol)
+                if (minLocation.Count == 0 || minLocation[minLocation.Count - 1].m_column_index != endCol)
                     tempLoc.Add(new MinimumLocation(rowCounter, endCol));
 
                 double[] minimums = new double[tempLoc.Count()];

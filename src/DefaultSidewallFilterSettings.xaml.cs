@@ -201,9 +201,14 @@ namespace TorveTra
             m_filter.m_lro_comp_filter_name = txtLROFilterName.Text;
 
 
-            // A failed parse is not reported here and leaves the harmonics count at 0; the
-            // LostFocus handler normally corrects the text first.
-            Int32.TryParse(txtLROFilterHarmonics.Text, out m_filter.m_lro_num_harmonics);
+            int harmonics;
+            if (Int32.TryParse(txtLROFilterHarmonics.Text, out harmonics))
+                m_filter.m_lro_num_harmonics = harmonics;
+            else
+            {
+                error_message = "Check LRO Number of Harmonics.";
+                return false;
+            }
 
             int[] harmonic_array = new int[cbLROFilterExcludeHarmonics.SelectedItems.Count];
             for (int i = 0; i < cbLROFilterExcludeHarmonics.SelectedItems.Count; i++)
@@ -259,12 +264,12 @@ namespace TorveTra
             //check against maximum harmonics
             if (temp_value > MAX_HARMONICS)
                 temp_value = MAX_HARMONICS;
-            else if (temp_value < 0)
+            else if (temp_value < 1)
                 temp_value = 1;
             txtLROFilterHarmonics.Text = temp_value.ToString();
 
-            //if things have changed, reset excluded harmonics list
-            if (m_filter.m_lro_num_harmonics != temp_value)
+            //if the list no longer matches the count, reset excluded harmonics list
+            if (cbLROFilterExcludeHarmonics.Items.Count != temp_value)
             {
                 // A different count rebuilds the item list and drops the selection, since old
                 // indices may not exist in the new range.

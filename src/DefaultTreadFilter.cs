@@ -19,11 +19,7 @@ namespace TorveTra
     [JsonObject(MemberSerialization.OptIn)]
     public class DefaultTreadFilter : IFilter
     {
-        /// <summary>
-        /// Static, so every DefaultTreadFilter in the process reads the settings passed to the most
-        /// recently constructed instance.
-        /// </summary>
-        private static BytewiseSettingsTemplateImp m_settings;
+        private BytewiseSettingsTemplateImp m_settings;
         [JsonProperty]
         public bool m_tread_rejection_enabled;
         [JsonProperty]

@@ -120,8 +120,16 @@ namespace TorveTra
             // RRO
             m_filter.m_rro_filter_enabled = chkRROEnable.IsChecked.Value;
             m_filter.m_rro_comp_filter_name = txtRROFilterName.Text;
-            // A failed parse leaves the harmonic count at 0 rather than returning an error.
-            Int32.TryParse(txtRROFilterHarmonics.Text, out m_filter.m_rro_num_harmonics);
+            int harmonics;
+            if (Int32.TryParse(txtRROFilterHarmonics.Text, out harmonics))
+            {
+                m_filter.m_rro_num_harmonics = harmonics;
+            }
+            else
+            {
+                error_message = "Check RRO Number of Harmonics.";
+                return false;
+            }
 
             int[] values = new int[cbRROFilterExcludeHarmonics.SelectedItems.Count];
             for (int i = 0; i < cbRROFilterExcludeHarmonics.SelectedItems.Count; i++)
@@ -257,20 +265,20 @@ namespace TorveTra
                 harmonics = 1; //Set the default value
             }
 
-            // Negative values become 1, but 0 passes through, which gives an empty harmonic list.
+            // Zero and negative values become 1.
             if (harmonics > MAX_HARMONICS)
             {
                 harmonics = MAX_HARMONICS;
             }
-            else if (harmonics < 0)
+            else if (harmonics < 1)
             {
                 harmonics = 1;
             }
             txtRROFilterHarmonics.Text = harmonics.ToString();
 
-            // The exclusion list is rebuilt only when the count differs from the stored one, so
+            // The exclusion list is rebuilt only when the count differs from the listed one, so
             // old indices can't point past the new list.
-            if (m_filter.m_rro_num_harmonics != harmonics)
+            if (cbRROFilterExcludeHarmonics.Items.Count != harmonics)
             {
                 // Clear
                 cbRROFilterExcludeHarmonics.Items.Clear();

@@ -149,12 +149,12 @@ namespace TorveTra
 
                         draw.DrawLine(System.Drawing.Color.FromArgb(255, 233, 22, 43), 1, pt1_angle, pt1_end, pt2_angle, pt2_end);
                     }
+                    //draw little indicator at the point on the result that we correspond to
+                    var lro_result_pt_y = m_runout_waveform[(int)scan.ConvertAnglePosToColumn(m_x_location)] * result_ratio + result_mid;
+                    // The indicator uses the sample at the column for this result's angle, so that
+                    // column must be inside the waveform.
+                    draw.AddResultIndicator(pos_angle, lro_result_pt_y, selected);
                 }
-                //draw little indicator at the point on the result that we correspond to
-                var lro_result_pt_y = m_runout_waveform[(int)scan.ConvertAnglePosToColumn(m_x_location)] * result_ratio + result_mid;
-                // The indicator uses the sample at the column for this result's angle, so that
-                // column must be inside the waveform.
-                draw.AddResultIndicator(pos_angle, lro_result_pt_y, selected);
             }
 
         }

@@ -124,6 +124,15 @@ namespace TorveTra
 				double full_scale_scale = full_scale_diameter_st / full_scale_diameter_2H;
 				double full_scale_middle_radius = (full_scale_outside_radius + full_scale_inside_radius) / 2.0;
 
+				double pos_angle = m_x_location;
+				double angle_range = 360.0;
+				if (flipped == true)
+				{
+					// Flipped views mirror the angle, as for the other result types.
+					pos_angle = -pos_angle + 360;
+					angle_range = -360.0;
+				}
+
 				if (m_runout_waveform != null)
 				{
 					// Stops one short of the end, so the last sample is not joined back to the
@@ -131,21 +140,20 @@ namespace TorveTra
 					for (int i = 0; i < m_runout_waveform.Length - 1; i++)
 					{
 						float value_1 = m_runout_waveform[i];
-						double angle_1 = (360.0 / m_runout_waveform.Length) * (i);
+						double angle_1 = (angle_range / m_runout_waveform.Length) * (i);
 						double point_1_radius = value_1 * full_scale_scale + full_scale_middle_radius;
 
 						float value_2 = m_runout_waveform[i + 1];
-						double angle_2 = (360.0 / m_runout_waveform.Length) * (i + 1);
+						double angle_2 = (angle_range / m_runout_waveform.Length) * (i + 1);
 						double point_2_radius = value_2 * full_scale_scale + full_scale_middle_radius;
 
 						draw.DrawLine(Color.FromArgb(255, 233, 22, 43), 1, angle_1, point_1_radius, angle_2, point_2_radius);
 					}
-				}
 
-				int lro_column = (int)scan.ConvertAnglePosToColumn(m_x_location);
-				// Reads m_runout_waveform outside the null check above.
-				double y_intercept = m_runout_waveform[lro_column] * full_scale_scale + full_scale_middle_radius;
-				draw.AddResultIndicator(m_x_location, y_intercept, selected);
+					int lro_column = (int)scan.ConvertAnglePosToColumn(m_x_location);
+					double y_intercept = m_runout_waveform[lro_column] * full_scale_scale + full_scale_middle_radius;
+					draw.AddResultIndicator(pos_angle, y_intercept, selected);
+				}
 			}
 		}
 	}

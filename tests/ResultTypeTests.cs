@@ -94,14 +94,15 @@ namespace DefaultFilters.Tests
             Assert.Equal(new[] { Tuple.Create(30.0, 300000.0), Tuple.Create(330.0, 300000.0) }, draw.m_indicators);
         }
 
-        public static IEnumerable<object[]> Traces()
+        public static IEnumerable<object[]> Traces(bool with_waveform)
         {
-            yield return new object[] { new LROProcessingResult(MeasurementType.LRO_COMP, "LRO Composite", 90, 300000, 600, Runout, Runout, 500, 1000, 0, 0, "Upper", null, true) };
-            yield return new object[] { new RROProcessingResult(MeasurementType.RRO_COMP, "RRO Composite", 90, 50000, 600, 280000, Runout, Runout, 500, 1000, 0, "Tread", null, true) };
+            float[] runout = with_waveform ? Runout : null;
+            yield return new object[] { new LROProcessingResult(MeasurementType.LRO_COMP, "LRO Composite", 90, 300000, 600, runout, Runout, 500, 1000, 0, 0, "Upper", null, true) };
+            yield return new object[] { new RROProcessingResult(MeasurementType.RRO_COMP, "RRO Composite", 90, 50000, 600, 280000, runout, Runout, 500, 1000, 0, "Tread", null, true) };
         }
 
         [Theory]
-        [MemberData(nameof(Traces))]
+        [MemberData(nameof(Traces), true)]
         public void Runout_trace_joins_consecutive_samples_and_marks_the_sample_under_the_result(ProcessingResult result)
         {
             RecordingDraw draw = new RecordingDraw();
@@ -117,6 +118,28 @@ namespace DefaultFilters.Tests
             }
             // 90 degrees of 8 samples is sample 2.
             Assert.Equal(Tuple.Create(90.0, draw.m_lines[2][1]), Assert.Single(draw.m_indicators));
+        }
+
+        [Theory]
+        [MemberData(nameof(Traces), true)]
+        public void Runout_trace_and_indicator_are_mirrored_on_a_flipped_view(ProcessingResult result)
+        {
+            RecordingDraw draw = new RecordingDraw();
+            result.Draw(draw, new ScanData(1, Runout.Length, 400000, 300000, 0), 0, true, false);
+
+            Assert.Equal(new[] { 0.0, -45.0 }, new[] { draw.m_lines[0][0], draw.m_lines[0][2] });
+            Assert.Equal(Tuple.Create(270.0, draw.m_lines[2][1]), Assert.Single(draw.m_indicators));
+        }
+
+        [Theory]
+        [MemberData(nameof(Traces), false)]
+        public void Runout_result_without_a_waveform_draws_no_trace_and_no_indicator(ProcessingResult result)
+        {
+            RecordingDraw draw = new RecordingDraw();
+            result.Draw(draw, new ScanData(1, Runout.Length, 400000, 300000, 0), 0, false, false);
+
+            Assert.Empty(draw.m_lines);
+            Assert.Empty(draw.m_indicators);
         }
     }
 }
