@@ -159,7 +159,7 @@ namespace TorveTra
 
             long startOffset = s.Position;
 
-            writer.Write(1313821514); //"JSON", esentially the data type
+            writer.Write(MagicNumberUtil.JSON_MAGIC_NUMBER); //essentially the data type
             writer.Write(recASCII.Length);
             writer.Write(recASCII);
 
@@ -187,7 +187,7 @@ namespace TorveTra
 
             int json_magic_number = reader.ReadInt32();
 
-            if (json_magic_number != 1313821514)
+            if (json_magic_number != MagicNumberUtil.JSON_MAGIC_NUMBER)
                 throw new Exception("JSON data invalid or corrupt!");
 
             //Read entire JSON Object 

@@ -433,7 +433,7 @@ namespace TorveTra
 
 			long data_start_pos = s.Position;
 
-			writer.Write(1313821514); //JSON in ascii
+			writer.Write(MagicNumberUtil.JSON_MAGIC_NUMBER);
 			writer.Write(c_array.Length); //length of the regular string
 			writer.Write(c_array);
 
@@ -461,7 +461,7 @@ namespace TorveTra
 			var length = reader.ReadInt32(); //length
 
 			int json_check = reader.ReadInt32();
-			if (json_check != 1313821514)
+			if (json_check != MagicNumberUtil.JSON_MAGIC_NUMBER)
 			{
 				throw new Exception("JSON data invalid or corrupt!");
 			}

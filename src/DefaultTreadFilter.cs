@@ -328,8 +328,7 @@ namespace TorveTra
             s.Seek(sizeof(int), SeekOrigin.Current);
             long begin_pos = s.Position;
 
-            const int json_magic = 1313821514;
-            bin.Write(json_magic);
+            bin.Write(MagicNumberUtil.JSON_MAGIC_NUMBER);
             bin.Write(json.Length);
             // BinaryWriter writes chars in its encoding (UTF-8 by default), so the byte size can
             // be larger than json.Length for non-ASCII names.
@@ -354,7 +353,7 @@ namespace TorveTra
 
             // The size is only skipped here; the char count that follows drives the read.
             bin.ReadInt32(); // json size
-            if (bin.ReadInt32() != 1313821514)
+            if (bin.ReadInt32() != MagicNumberUtil.JSON_MAGIC_NUMBER)
             {
                 throw new System.Exception("JSON data invalid or corrupt!");
             }

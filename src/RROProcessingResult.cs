@@ -68,7 +68,7 @@ namespace TorveTra
 			long data_start_pos = s.Position;
 
 			char[] c_array = JsonConvert.SerializeObject(this).ToCharArray();
-			writer.Write(1313821514); //JSON in ascii
+			writer.Write(JSON_MAGIC_NUMBER);
 			writer.Write(c_array.Length); //length of the regular string
 			writer.Write(c_array);
 
@@ -93,7 +93,7 @@ namespace TorveTra
 			var read_length = reader.ReadInt32();
 
 			int json_check = reader.ReadInt32();
-			if (json_check != 1313821514)
+			if (json_check != JSON_MAGIC_NUMBER)
 			{
 				throw new Exception("JSON data invalid or corrupt!");
 			}

@@ -71,7 +71,7 @@ namespace TorveTra
             char []value_ascii = value.ToCharArray();
 
             //write the data type, length and data
-            writer.Write(1313821514); //"JSON"
+            writer.Write(MagicNumberUtil.JSON_MAGIC_NUMBER);
             writer.Write(value_ascii.Length);
             writer.Write(value_ascii);
 
@@ -107,7 +107,7 @@ namespace TorveTra
 
             int json_magic_temp = reader.ReadInt32();
 
-            if (json_magic_temp != 1313821514) throw new Exception("JSON data invalid or corrupt!");
+            if (json_magic_temp != MagicNumberUtil.JSON_MAGIC_NUMBER) throw new Exception("JSON data invalid or corrupt!");
 
             int count_temp = reader.ReadInt32();
 
