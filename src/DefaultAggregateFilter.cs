@@ -192,7 +192,7 @@ namespace TorveTra
 
             //Read entire JSON Object 
             int count = reader.ReadInt32();
-            string buffer = new string(reader.ReadChars((int)(count))); //Convet to a string
+            string buffer = new string(reader.ReadChars(count)); //Convet to a string
             JsonConvert.PopulateObject(buffer, this);
         }
 
@@ -258,7 +258,7 @@ namespace TorveTra
             error_message = string.Empty;
             m_filter.SetFilterName(this.txtFilterName.Text);
             //Saving SW Settings
-            m_filter.m_sw_filter_enabled = (chkSWEnable.IsChecked.Value) ? true : false;
+            m_filter.m_sw_filter_enabled = chkSWEnable.IsChecked.Value;
             
             m_filter.m_sw_filter_name = this.txtSWFilterName.Text;
             double desired;

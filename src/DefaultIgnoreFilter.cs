@@ -61,9 +61,7 @@ namespace TorveTra
                         minLocation.Add(new MinimumLocation(rowCounter, colCounter));
                     }
 
-                double[] minArr = new double[minimum.Count()];
-                minimum.CopyTo(minArr);
-                List<double> sortedMin = minArr.ToList();
+                List<double> sortedMin = minimum.ToList();
                 sortedMin.Sort();
 
                 // sortedMin is ascending and the cutoff index is Count * threshold / 2; for
@@ -125,26 +123,18 @@ namespace TorveTra
                     default: continue;
                 }
 
-                double[] m_knot;
-                double[] m_diff;
-                double[] m_coef;
-
-                m_knot = minPositions;
-                m_diff = minimums;
                 // The spline passes through every retained minimum, using column positions as
                 // knots.
-                m_coef = Calibration.CubicSplineThroughPoints(m_knot, m_diff);
+                double[] coef = Calibration.CubicSplineThroughPoints(minPositions, minimums);
 
-                List<double> m_knotList = m_knot.ToList();
-
-                scanData = SplineCubicFit(scanData, m_knotList.ToArray(), m_coef, rowCounter, startCol, endCol);
+                scanData = SplineCubicFit(scanData, minPositions, coef, rowCounter, startCol, endCol);
 
                 List<MinimumLocation> minLocations = new List<MinimumLocation>();
-                for (int i = 0; i < m_knotList.Count(); i++)
+                for (int i = 0; i < minPositions.Length; i++)
                 {
                     // The knots come from integer column indices, so this cast does not lose
                     // precision.
-                    minLocations.Add(new MinimumLocation(rowCounter, (int)m_knotList[i]));
+                    minLocations.Add(new MinimumLocation(rowCounter, (int)minPositions[i]));
                 }
                 minLocationArray.Add(minLocations.ToArray());
             }
@@ -159,18 +149,18 @@ namespace TorveTra
         /// Applies cubic spline interpolation to the given Scandata object.
         /// </summary>
         /// <param name="scanData">ScanData object on which interpolation has to be applied.</param>
-        /// <param name="m_knot">Array of cordinates to locate points.</param>
-        /// <param name="m_coef">Spline coefficients for the knots.</param>
+        /// <param name="knot">Array of cordinates to locate points.</param>
+        /// <param name="coef">Spline coefficients for the knots.</param>
         /// <param name="row">Row index at which points has to be interpolated.</param>
         /// <param name="startCol">Starting coordinate.</param>
         /// <param name="endCol">Ending coordinate.</param>
         /// <returns></returns>
-        public static ScanData SplineCubicFit(ScanData scanData, double[] m_knot, double[] m_coef, int row, int startCol, int endCol)
+        public static ScanData SplineCubicFit(ScanData scanData, double[] knot, double[] coef, int row, int startCol, int endCol)
         {
             // endCol is exclusive here, unlike in the linear fit.
             for (int j = startCol; j < endCol; j++)
             {
-                scanData.SetDataPoint(row, j, (float)Calibration.EvalCubicSpline((double)j, m_knot, m_coef)); ;
+                scanData.SetDataPoint(row, j, (float)Calibration.EvalCubicSpline(j, knot, coef));
             }
             return scanData;
         }
@@ -231,7 +221,7 @@ namespace TorveTra
                     // c[j] is the coefficient of x^j, evaluated at the column index.
                     y += (float)(c[j] * (Math.Pow(colCounter, j)));
                 }
-                scanData.SetDataPoint(row, (int)colCounter, y);
+                scanData.SetDataPoint(row, colCounter, y);
             }
             return scanData;
         }

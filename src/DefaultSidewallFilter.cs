@@ -199,9 +199,7 @@ namespace TorveTra
 						y = new float[region_scan.Columns];
 						for (int column = 0; column < region_scan.Columns; column++)
 						{
-							region_scan.GetDataPoint(i, column);
-							float val = region_scan.GetDataPoint(i, column);
-							y[column] = val * -1;
+							y[column] = region_scan.GetDataPoint(i, column) * -1;
 							x[column] = column;
 						}
 						m_debug.ShowDebugData("Region Waveform Data Track: "+i, x, y);
@@ -328,9 +326,6 @@ namespace TorveTra
 					// Wobble needs both sensors and is produced only once, on the sensor 0 pass.
 					if (m_wb_filter_enabled && sensor_number == 0)
 					{
-						int[] harmonics_list = new int[m_lro_num_harmonics];
-						for (int i = 0; i < m_lro_num_harmonics; i++) { harmonics_list[i] = (i + 1); }
-
 						ScanData data2 = data[1];
 
 						// Rebuilt from the unfiltered sensor 1 scan with only the 2D median, no
@@ -347,9 +342,6 @@ namespace TorveTra
 
 								//FLAT FILL INVALIDS WILL NOT BAD COLUMNS GOING WHERE THEY ARE GOING!
 								waveform_data_2.FlatFillInvalids();
-
-								var rows = waveform_data_2.Rows;
-								var cols = waveform_data_2.Columns;
 
 								waveform_data_2.FlatFillInvalids();
 
@@ -405,8 +397,7 @@ namespace TorveTra
 		{
 			if (m_sidewall_filter_settings_control != null)
 			{
-				bool ret = m_sidewall_filter_settings_control.UpdateFilterValues(out message);
-				return ret;
+				return m_sidewall_filter_settings_control.UpdateFilterValues(out message);
 			}
 			else
 			{

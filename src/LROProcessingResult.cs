@@ -32,8 +32,6 @@ namespace TorveTra
             m_sensor_number = sensor_number;
             m_x_location = angle_pos;
             m_y_location = radial_pos;
-            // m_nominal is set to NaN later in this constructor, so this 0 does not last.
-            m_nominal = 0;
             m_limit_1_high = limit_1;                                       //values of limit for bounds checking
             m_limit_2_high = limit_2;
             m_processing_result_type = RESULT_TYPE;
