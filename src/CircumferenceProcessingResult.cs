@@ -13,7 +13,7 @@ namespace TorveTra
 		/// <summary>
 		/// Instance field with no JsonProperty, so it is left out of the JSON.
 		/// </summary>
-		public int CICUMFERENCE_RESULT_MAGIC_NUMBER = B("CCOR");
+		public int CIRCUMFERENCE_RESULT_MAGIC_NUMBER = B("CCOR");
 
 		public CircumferenceProcessingResult(){ }
 
@@ -44,7 +44,7 @@ namespace TorveTra
 		public override void Serialize(Stream s)
 		{
 			BinaryWriter writer = new BinaryWriter(s);
-			writer.Write(CICUMFERENCE_RESULT_MAGIC_NUMBER);
+			writer.Write(CIRCUMFERENCE_RESULT_MAGIC_NUMBER);
 
 			var length_pos = s.Position;
 			s.Seek(4, SeekOrigin.Current); //reserve space in the file for the length
@@ -69,7 +69,7 @@ namespace TorveTra
 			BinaryReader reader = new BinaryReader(s);
 
 			int magic = reader.ReadInt32();
-			if (magic != CICUMFERENCE_RESULT_MAGIC_NUMBER)
+			if (magic != CIRCUMFERENCE_RESULT_MAGIC_NUMBER)
 			{
 				throw new Exception("Recipe magic number does not match");
 			}

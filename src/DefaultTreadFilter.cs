@@ -80,7 +80,7 @@ namespace TorveTra
         [JsonProperty]
         public string m_units = "mm";
 
-        public TestRegionLocation m_test_region_locaion;
+        public TestRegionLocation m_test_region_location;
         private bool m_motion;
         private IDebug m_debug;
         /// <summary>
@@ -117,15 +117,15 @@ namespace TorveTra
         {
             ScanData org_data = data[sensor_number];
 
-            // Start and end are swapped here, so s maps to the radial end and e to the radial
-            // start; the row span below assumes e_row is not less than s_row.
-            double s = m_test_region_locaion.m_radial_end;
-            double e = m_test_region_locaion.m_radial_start;
-            double m = (e + s) / 2;
+            // The radial end gives the start row and the radial start the end row; the row span
+            // below assumes e_row is not less than s_row.
+            double radial_end = m_test_region_location.m_radial_end;
+            double radial_start = m_test_region_location.m_radial_start;
+            double mid_radius = (radial_start + radial_end) / 2;
 
             //Convert to the tread region radial start/end position from it's test region
-            int s_row = (int)org_data.ConvertRadialPosToRow(s);
-            int e_row = (int)org_data.ConvertRadialPosToRow(e);
+            int s_row = (int)org_data.ConvertRadialPosToRow(radial_end);
+            int e_row = (int)org_data.ConvertRadialPosToRow(radial_start);
 
             // Unknown or unset levels fall back to medium, the same as "medium".
             int sensitivity;
@@ -168,12 +168,12 @@ namespace TorveTra
             else
                 tread_surface_data = org_data;
 
-            s_row = (int)tread_surface_data.ConvertRadialPosToRow(s);
-            e_row = (int)tread_surface_data.ConvertRadialPosToRow(e);
+            s_row = (int)tread_surface_data.ConvertRadialPosToRow(radial_end);
+            e_row = (int)tread_surface_data.ConvertRadialPosToRow(radial_start);
 
             // The column count comes from org_data even when tread_surface_data is a reduced
             // surface; row reduction keeps the columns the same.
-            using (ScanData e_scan_data = tread_surface_data.CreateSubData(s_row, e_row - s_row + 1, 0, org_data.Columns))
+            using (ScanData region_scan = tread_surface_data.CreateSubData(s_row, e_row - s_row + 1, 0, org_data.Columns))
             {
                 List<int> rro_filter_harmonics = new List<int>();
                 float[] r_wavedata;
@@ -193,10 +193,10 @@ namespace TorveTra
 
                 // Invalid points are filled before the row reduction so they do not skew the
                 // single contour row.
-                e_scan_data.FlatFillInvalids();
+                region_scan.FlatFillInvalids();
                 // Collapses the band to one row using 65% of its rows; for example, 40 rows gives
                 // 26.
-                using (ScanData reduced_scan = e_scan_data.SingleRowReduction((int)(e_scan_data.Rows * 0.65)))
+                using (ScanData reduced_scan = region_scan.SingleRowReduction((int)(region_scan.Rows * 0.65)))
                 using (ScanData reduced_scan_copy = reduced_scan.Clone())
                 {
                     float average = reduced_scan_copy.Average();
@@ -228,8 +228,8 @@ namespace TorveTra
                             RROProcessingResult rro_proc = new RROProcessingResult(
                             MeasurementType.RRO,
                             m_rro_filter_name,
-                            e_scan_data.ConvertColumnToAnglePos(rro_result.max_value_index),
-                            e_scan_data.ConvertRowToRadialPos(rro_result.max_value_track),
+                            region_scan.ConvertColumnToAnglePos(rro_result.max_value_index),
+                            region_scan.ConvertRowToRadialPos(rro_result.max_value_track),
                             rro_result.max_value, average, rro_result.waveform, r_wavedata,
                             m_rro_filter_limit_1, m_rro_filter_limit_2, region_index, region_name, null, false);
                             results.Add(rro_proc);
@@ -248,8 +248,8 @@ namespace TorveTra
                             RROProcessingResult rro_proc_comp = new RROProcessingResult(
                             MeasurementType.RRO_COMP,
                             m_rro_comp_filter_name,
-                            e_scan_data.ConvertColumnToAnglePos(harmonics_result.max_value_index),
-                            e_scan_data.ConvertRowToRadialPos(harmonics_result.max_value_track),
+                            region_scan.ConvertColumnToAnglePos(harmonics_result.max_value_index),
+                            region_scan.ConvertRowToRadialPos(harmonics_result.max_value_track),
                             harmonics_result.max_value, average, harmonics_result.waveform, r_wavedata,
                             m_rro_filter_limit_1, m_rro_filter_limit_2, region_index, region_name, harmonics_result.harmonics, true);
                             results.Add(rro_proc_comp);
@@ -265,7 +265,7 @@ namespace TorveTra
                             MeasurementType.TREAD_BUMP,
                             m_tread_bump_filter_name,
                             extrema_scan.ConvertColumnToAnglePos(p2p.Item2),
-                            m,
+                            mid_radius,
                             p2p.Item1,
                             r_wavedata,
                             m_tread_bump_filter_limit_1,
@@ -281,7 +281,7 @@ namespace TorveTra
 
         public void SetTestRegion(TestRegionLocation loc)
         {
-            m_test_region_locaion = loc;
+            m_test_region_location = loc;
         }
 
         public string GetFilterType()

@@ -94,7 +94,7 @@ namespace TorveTra
             {
                 // In degree mode, the radius is shown in degrees at the tread spindle offset, and
                 // UpdateFilterValues converts it back to microns at the same position.
-                txtTBFilterRadius.Text = m_unit_converter.ConvertToDegreesFromMicrons(m_filter.m_test_region_locaion.m_tread_spindle_offset, m_filter.m_tread_bump_filter_radius).ToString();
+                txtTBFilterRadius.Text = m_unit_converter.ConvertToDegreesFromMicrons(m_filter.m_test_region_location.m_tread_spindle_offset, m_filter.m_tread_bump_filter_radius).ToString();
                 txtTBFilterRadiusUnit.Text = "degree";
             }
             else
@@ -221,7 +221,7 @@ namespace TorveTra
 
             bool valid_tb_value_conversion = false;
             if (m_filter_use_degree == true)
-                valid_tb_value_conversion = m_unit_converter.ConvertFromDegreesToUnit(m_filter.m_test_region_locaion.m_tread_spindle_offset, txtTBFilterRadius.Text, ref tempValue);
+                valid_tb_value_conversion = m_unit_converter.ConvertFromDegreesToUnit(m_filter.m_test_region_location.m_tread_spindle_offset, txtTBFilterRadius.Text, ref tempValue);
             else
                 valid_tb_value_conversion = m_unit_converter.ConvertFrom(txtTBFilterRadius.Text, out tempValue);
 

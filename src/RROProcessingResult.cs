@@ -150,8 +150,8 @@ namespace TorveTra
 						draw.DrawLine(Color.FromArgb(255, 233, 22, 43), 1, angle_1, point_1_radius, angle_2, point_2_radius);
 					}
 
-					int lro_column = (int)scan.ConvertAnglePosToColumn(m_x_location);
-					double y_intercept = m_runout_waveform[lro_column] * full_scale_scale + full_scale_middle_radius;
+					int result_column = (int)scan.ConvertAnglePosToColumn(m_x_location);
+					double y_intercept = m_runout_waveform[result_column] * full_scale_scale + full_scale_middle_radius;
 					draw.AddResultIndicator(pos_angle, y_intercept, selected);
 				}
 			}
