@@ -90,7 +90,6 @@ namespace TorveTra
             this.txtLROFilterHarmonics.Text = m_filter.m_lro_num_harmonics.ToString();
             this.cbLROFilterExcludeHarmonics.MaxDropDownHeight = 100;
 
-            this.txtLROFilterHarmonics.Text = m_filter.m_lro_num_harmonics.ToString();
             // Items are the numbers 1 to m_lro_num_harmonics, while the filter stores zero-based
             // indices, so stored index 0 shows as item 1.
             for (int i = 1; i < m_filter.m_lro_num_harmonics + 1; i++)

@@ -103,9 +103,7 @@ namespace TorveTra
             if (m_draw_waveform_result)
             {
                 double radius_outer = scan.Y1;
-                double radius_inner = scan.Y2;
-                // Both trace circles are set from the outer radius, at 80% and 60% of it; the
-                // inner radius is not used.
+                // Both trace circles are set from the outer radius, at 80% and 60% of it.
                 double radius_outer_mid = radius_outer * 0.8;
                 double radius_inner_mid = radius_outer * 0.6;
 
